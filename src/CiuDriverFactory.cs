@@ -8,6 +8,7 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
 
    using Keysight.InstrumentServices.Common.Domain;
    using Keysight.UXM.Platform.CIU;
+   using Connector = Keysight.UXM.Platform.CIU.Connector;
    using Keysight.Uxm.Platform.Logging;
 
    /// <summary>
@@ -110,12 +111,12 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
       /// <returns>CIU path with port mapping</returns>
       public CiuPath CreateDut(CiuChannel channel, uint loFreq, Direction direction, IEnumerable<ConnectionOption> options)
       {
-         // ToDut routes device port 2 into the instrument input; any other direction links device
-         // port 1 to device port 2.
+         // ToDut routes analyzer port 3 out to device port 2; any other direction routes device
+         // port 2 back to analyzer port 4.
          if (direction == Direction.ToDut)
-            return new CiuPath(channel, loFreq, Connector.DUT_PORT_2, Connector.INA_IN_3_RF_IF1, options.ToArray());
+            return new CiuPath(channel, loFreq, Connector.VNA_PORT3, Connector.DUT_PORT_2, options.ToArray());
          else
-            return new CiuPath(channel, loFreq, Connector.DUT_PORT_1, Connector.DUT_PORT_2, options.ToArray());
+            return new CiuPath(channel, loFreq, Connector.DUT_PORT_2, Connector.VNA_PORT4, options.ToArray());
       }
    }
 }

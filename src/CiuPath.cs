@@ -6,6 +6,7 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
    
    using Keysight.InstrumentServices.Common.Domain;
    using Keysight.UXM.Platform.CIU;
+   using Connector = Keysight.UXM.Platform.CIU.Connector;
 
 
    /// <summary>

@@ -14,6 +14,7 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper.Calibration
     using E7770CalFileLibrary.Interface;
     using Channel = InstrumentServices.Common.Domain.Channel;
     using Direction = InstrumentServices.Common.Domain.Direction;
+    using Connector = Keysight.UXM.Platform.CIU.Connector;
 
     public partial class CalibrationManager
     {
