@@ -861,7 +861,7 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
 
       // Options are only ever added, and those already present stay. Adding one member of an
       // exclusive pair first removes its partner. The pairs are preselector D/E, 26.5 GHz
-      // lowpass/bypass and 2.8 GHz lowpass/bypass.
+      // lowpass/bypass, 2.8 GHz lowpass/bypass and the rear amp/att paths.
       foreach (var option in options) {
         if (!path.Has(option)) {
           // Ensuring Psensor configuration is not cached
@@ -882,6 +882,12 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
           }
           else if (option == ConnectionOption.Bypass2_8GHz) {
             path.Remove(ConnectionOption.Lowpass2_8GHz);
+          }
+          else if (option == ConnectionOption.DUTIFRearAmpPath) {
+            path.Remove(ConnectionOption.DUTIFRearAttPath);
+          }
+          else if (option == ConnectionOption.DUTIFRearAttPath) {
+            path.Remove(ConnectionOption.DUTIFRearAmpPath);
           }
 
           path.Add(option);

@@ -1,5 +1,6 @@
-// Stand-in for the calibration-file library's compensator: derives the converter settings from the
-// channel's calibration table at the asked frequency, the asked power and the port.
+// Stand-in for the calibration-file library's compensator: steps the converter attenuators by the asked
+// power and the port, and takes the path responses and LO targets from the channel's calibration table at
+// the asked frequency.
 namespace E7770CalFileLibrary.Compensation
 {
     using System;
@@ -38,6 +39,7 @@ namespace E7770CalFileLibrary.Compensation
 
     public abstract class E7770CompensatorResult
     {
+        private const double NominalGain = 15;
         private const double AmplifierGain = 15;
         private const double RearPortLoss = 0.5;
         private const double FrontPortLoss = 1.0;
@@ -51,7 +53,7 @@ namespace E7770CalFileLibrary.Compensation
             if (config.UpConversion)
             {
                 bool amp = config.Power >= -5;
-                double att = Attenuation(config.IfLevel + cal[0] + (amp ? AmplifierGain : 0) - portLoss - config.Power);
+                double att = Attenuation(config.IfLevel + NominalGain + (amp ? AmplifierGain : 0) - portLoss - config.Power);
                 double ampOut = config.IfLevel + cal[0] + AmplifierGain - att;
                 double attOut = config.IfLevel + cal[0] - att;
                 var (att1, att2, att3) = Split(att);
@@ -72,7 +74,7 @@ namespace E7770CalFileLibrary.Compensation
             }
             else
             {
-                double att = Attenuation(config.Power + cal[1] - portLoss - config.IfLevel);
+                double att = Attenuation(config.Power + NominalGain - portLoss - config.IfLevel);
                 double ifOut = config.Power + cal[1] - att;
                 var (att1, att2, att3) = Split(att);
                 this.hwSettings.DcHwSettings = new DCHwSettings
