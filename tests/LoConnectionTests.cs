@@ -52,6 +52,11 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper.Tests
             {
                 lo.Configure(12000e6);
                 Assert.Equal(2.5, dds.Power);
+                config.AppSettings.Settings["DdsCardOutputPower_1"].Value = "loud";
+                config.Save();
+                ConfigurationManager.RefreshSection("appSettings");
+                lo.Configure(12500e6);
+                Assert.Equal(-5.0, dds.Power);
             }
             finally
             {

@@ -13,7 +13,6 @@ namespace Keysight.UXM.Platform.CIU
         public CIUDriver(string clientName, params LoggingOptions[] logOptions)
         {
             this.ClientName = clientName;
-            this.LogOptions = logOptions;
         }
 
         public static string LogDirectory { get; set; }
@@ -30,8 +29,6 @@ namespace Keysight.UXM.Platform.CIU
         public static bool FirmwareMismatch { get; set; }
 
         public string ClientName { get; }
-
-        public LoggingOptions[] LogOptions { get; }
 
         public bool CheckNetworkConnectivity { get; set; }
 
