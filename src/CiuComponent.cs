@@ -588,12 +588,15 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
       if (!this.disposed) {
         this.disposed = true;
 
-        // Cleanup RF paths
-        this.PowerOff();
-        this.ciuPaths.Clear();
+        // Cleanup RF paths, unless Open never connected
+        if (this.management != null) {
+          this.PowerOff();
+          this.ciuPaths.Clear();
 
-        this.UnsuscribeEvents();
-        this.driver.Dispose();
+          this.UnsuscribeEvents();
+        }
+
+        this.driver?.Dispose();
       }
     }
 
@@ -1127,6 +1130,7 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
             var message = $"Error opening CIU due to lack of communication with the hardware:{ex}";
             this.OnStateChanged(new InstrumentStateChangedEventArgs(InstrumentState.ImplicitSubsystemFailure, message));
             Logger.Warning(message);
+            this.CleanupCiuInstance();
           }
         }
       }

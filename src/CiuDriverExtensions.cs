@@ -42,7 +42,7 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
         /// Configure the Direct-Digital-Synthesis Oscillator card.
         /// </summary>
         /// <param name="ddsCard">The card to configure.</param>
-        /// <param name="loFrequency">The DDS oscillator frequency in Hertz.</param>
+        /// <param name="loFrequency">The DDS oscillator frequency in whole MHz.</param>
         /// <param name="data">The calibration data of the oscillator frequency.</param>
         public static void Configure(this ICIUDDSLOSource ddsCard, double loFrequency, CalibrationData data)
         {

@@ -147,13 +147,13 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper
 
       public bool Equals(CiuPath other)
       {
-         // LOFrequency is not compared, and option order is ignored; the length check plus
-         // containment makes {A, B} equal {B, A}.
+         // LOFrequency is not compared, and option order is ignored: {A, B} equals {B, A}, while
+         // {A, A} does not equal {A, B}.
          return
               other != null &&
               In == other.In && Out == other.Out &&
               Channel.Equals(other.Channel) &&
-              Options.Length == other.Options.Length && Options.All(o => other.Options.Contains(o));
+              Options.OrderBy(o => o).SequenceEqual(other.Options.OrderBy(o => o));
       }
 
       public override bool Equals(object obj) => Equals(obj as CiuPath);

@@ -23,10 +23,14 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper.Tests
             Assert.Equal((11000e6, 7.0, 5.0, 4.0, true), (dds.FrequencyHz, dds.Power, dds.Attenuator1, dds.Attenuator2, dds.ClockLocked));
             Assert.Equal((10.0, 3.0), component.LoAttenuation(1));
 
-            // Halfway to row 11500 MHz: ATT1 5.5 and ATT4 3.5 round to the even 6 and 4.
+            // Just past halfway to row 11500 MHz: ATT1 5.5014 and ATT4 3.5014 round to 6 and 4.
             lo.Configure(11250.7e6);
             Assert.Equal((11250e6, 7.0, 6.0, 4.0), (dds.FrequencyHz, dds.Power, dds.Attenuator1, dds.Attenuator2));
             Assert.Equal((10.0, 4.0), component.LoAttenuation(1));
+
+            // 74% of the way from row 10000 MHz to row 10300 MHz: ATT3 8.74 rounds to the nearest 9.
+            lo.Configure(10222e6);
+            Assert.Equal((9.0, 2.0), component.LoAttenuation(1));
 
             Assert.Throws<ArgumentOutOfRangeException>(() => lo.Configure(9000e6));
         }

@@ -75,6 +75,9 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper.Tests
             Assert.Equal(0, alerts);
             Assert.Throws<VisaException>(() => channels[0].PowerUp());
 
+            // A component that never connected has nothing to switch off or release.
+            new CiuComponent(SimulatedUnit.Configuration()).Close();
+
             using var again = SimulatedUnit.Open();
         }
 

@@ -455,9 +455,6 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper.Calibration
             // frequency skip LO attenuation and measurement entirely. The first call always runs
             // because LOFreq starts at 0, unless the LO card reports 0.
             if (card.LOCard.FrequencyMHz == LOFreq) { return; }
-            // The frequency is stored before configuring. If a later step throws, the next call at
-            // the same frequency still returns early.
-            LOFreq = card.LOCard.FrequencyMHz;
             // With no compensation result, fixed attenuations are used. The second value drops to
             // 3.5 dB except at 10300 MHz. A null result on a card that is not in manual mode falls
             // through to the else branch and dereferences compResult.
@@ -474,6 +471,8 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper.Calibration
                 ConfigureLoAttenuators(card, CiuDriverExtensions.GetLoDetectorLevel(card), compResult.hwSettings.LODetTarget.val);
             }
             MeasureLoSignal(card, channel);
+            // Stored only once every step succeeded, so a failed configuration is retried.
+            LOFreq = card.LOCard.FrequencyMHz;
         }
 
         /// <summary>

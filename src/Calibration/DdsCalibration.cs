@@ -48,9 +48,7 @@ namespace Keysight.InstrumentServices.CiuDriverWrapper.Calibration
                 for (int i = 0; i < 5; i++)
                 {
                     var item = LinearInterpolation(loFreq, fLow, fHigh, this.calibration[fLow][i], this.calibration[fHigh][i]);
-                    // Rounding to the nearest half first, then to whole, e.g. 12.74 becomes 12.5,
-                    // which banker's rounding then takes to 12 rather than 13.
-                    item = Math.Round(item * 2) / 2;
+                    // Rounded once to the nearest whole, e.g. 12.74 becomes 13.
                     temp.Add(Math.Round(item, 0));
                 }
 
